@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 
 namespace FenneRex
 {
-    class HHFileRecord
+    public class HHFileRecord
     {
         private MyList marlPayload = new MyList();
         public byte Length;

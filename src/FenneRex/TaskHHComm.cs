@@ -118,7 +118,7 @@ namespace FenneRex
             return arList;
         }
 
-        private HHFileRecord ReadOneRecord()
+        protected HHFileRecord ReadOneRecord()
         {
             // First the start char of '$'
             HHFileRecord objRecord = null;

@@ -14,10 +14,23 @@ namespace FenneRex.Tests
             mobjHandheld = objHandheld;
         }
 
-        private TaskHHComm OpenTask(MyComPort objPort)
+        private class TaskReadRecord : TaskHHComm
+        {
+            public TaskReadRecord(MyComPort comPortIn) : base(comPortIn)
+            {
+            }
+
+            public HHFileRecord ReadRecord()
+            {
+                return (ReadOneRecord());
+            }
+        }
+
+        private TaskReadRecord OpenTask(MyComPort objPort)
         {
             Assert.True(objPort.InitializePort());
-            TaskHHComm objTask = new TaskHHComm(objPort);
+            objPort.FlushPort();  // what an earlier test left unread
+            TaskReadRecord objTask = new TaskReadRecord(objPort);
             objTask.SetSurrondingTimeout(TIMEOUT_SECS);
             return (objTask);
         }
@@ -72,6 +85,30 @@ namespace FenneRex.Tests
             objPort.ClosePort();
             Assert.Single(arList);
             Assert.Equal(TaskHHComm.ABORT_REC, ((HHAsciiRecord)arList[0]).Text);
+        }
+
+        [Fact]
+        public void DownloadedPacketComesBackThroughReadOneRecordWithItsChecksumChecked()
+        {
+            MyComPort objPort = new MyComPort(mobjHandheld.PortName);
+            TaskReadRecord objTask = OpenTask(objPort);
+            BinaryData objData = new BinaryData();
+            objData.AddBinary(new byte[] { 0xF0, 0x20, 0x05 });
+            byte[] abyPacket = objData.PackagedForDownload();
+
+            objTask.SendBytes(abyPacket);
+            HHFileRecord objRecord = objTask.ReadRecord();
+            Assert.True(objRecord.IsValid);
+            Assert.Equal(3, objRecord.Length);
+            Assert.Equal(new byte[] { 0xF0, 0x20, 0x05 }, objRecord.PayLoad.ToByteArray());
+            Assert.True(objTask.TakeAsciiInput().ContainsAckRecord);
+
+            abyPacket[abyPacket.Length - 1]++;
+            objTask.SendBytes(abyPacket);
+            objRecord = objTask.ReadRecord();
+            objPort.ClosePort();
+            Assert.False(objRecord.IsValid);
+            Assert.Equal(new byte[] { 0xF0, 0x20, 0x05 }, objRecord.PayLoad.ToByteArray());
         }
     }
 }

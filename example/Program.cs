@@ -38,6 +38,17 @@ namespace FenneRex.Example
             byte[] abyPacket = new SettingsData("FR-1000", 3).PackagedForDownload();
             SendBytes(abyPacket);
             Console.WriteLine("Downloaded " + abyPacket.Length + " bytes");
+
+            HHFileRecord objRecord = ReadOneRecord();
+            if (objRecord == null)
+            {
+                Console.WriteLine("No record from the handheld");
+                return;
+            }
+            Console.WriteLine("Record: IsValid " + objRecord.IsValid + ", Length " + objRecord.Length);
+            BinaryData objAnswer = new BinaryData();
+            objAnswer.AddBinary(objRecord.PayLoad.ToByteArray());
+            Console.WriteLine("Name " + objAnswer.GetAsciiString(SettingsData.NAME_LENGTH) + ", channel " + objAnswer.GetByte());
         }
     }
 

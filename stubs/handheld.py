@@ -6,7 +6,6 @@
 # A binary packet with CR LF inside its payload is taken as two frames, and so answered in two pieces.
 import os
 import pty
-import sys
 import tty
 
 NO_ANSWER = (b'$ACK\r\n', b'$NAK\r\n', b'$ABORT\r\n')

@@ -1,3 +1,5 @@
+using System;
+
 namespace FenneRex
 {
     public class HHAsciiRecord
@@ -21,7 +23,7 @@ namespace FenneRex
         {
             get
             {
-                return (mstrRecord.EndsWith(COMM_END));
+                return (mstrRecord.EndsWith(COMM_END, StringComparison.Ordinal));
             }
         }
 

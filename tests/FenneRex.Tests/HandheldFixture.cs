@@ -15,11 +15,12 @@ namespace FenneRex.Tests
         public HandheldFixture()
         {
             string strDir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(strDir, "stubs", "handheld.py")))
+            string strScript;
+            while (!File.Exists(strScript = Path.Combine(strDir, "stubs", "handheld.py")))
             {
                 strDir = Path.GetDirectoryName(strDir);
             }
-            ProcessStartInfo objStart = new ProcessStartInfo("python3", Path.Combine(strDir, "stubs", "handheld.py"));
+            ProcessStartInfo objStart = new ProcessStartInfo("python3", strScript);
             objStart.RedirectStandardOutput = true;
             mobjHandheld = Process.Start(objStart);
             PortName = mobjHandheld.StandardOutput.ReadLine();

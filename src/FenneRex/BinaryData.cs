@@ -138,7 +138,7 @@ namespace FenneRex
                 intValue *= 256;
                 intValue += (Int32)((byte)marlBinary[mintReadOutIndex + 0]);
                 mintReadOutIndex += 2;
-                return Convert.ToInt16(intValue);
+                return (Int16)intValue;
             }
             catch (Exception e)
             {

@@ -203,7 +203,7 @@ namespace FenneRex
 
         protected void SendNAK()
         {
-            SendString(TaskHHComm.ACK);
+            SendString("NAK");
             return;
         }
 

@@ -20,12 +20,13 @@ namespace FenneRex.Tests
         public void GetReadersDecodeFieldsInOrderAndFlagAReadPastTheEnd()
         {
             BinaryData objData = new BinaryData();
-            objData.AddBinary(new byte[] { 0x34, 0x12, 0x04, 0x03, 0x02, 0x01 });
+            objData.AddBinary(new byte[] { 0xFE, 0xFF, 0x34, 0x12, 0x04, 0x03, 0x02, 0x01 });
             objData.AddBinary(BitConverter.GetBytes(1.5f));
             objData.AddBinary(new byte[] { (byte)'A', (byte)'B', 0, 0 });
             objData.AddBinary(new byte[] { (byte)'H', 0, (byte)'i', 0, 0, 0 });
 
-            Assert.Equal(20, objData.UnprocessedBytes);
+            Assert.Equal(22, objData.UnprocessedBytes);
+            Assert.Equal((short)-2, objData.GetInt16());
             Assert.Equal((short)0x1234, objData.GetInt16());
             Assert.Equal(0x01020304, objData.GetInt());
             Assert.Equal(14, objData.UnprocessedBytes);

@@ -24,6 +24,11 @@ namespace FenneRex.Tests
             {
                 return (ReadOneRecord());
             }
+
+            public void RejectRecord()
+            {
+                SendNAK();
+            }
         }
 
         private TaskReadRecord OpenTask(MyComPort objPort)
@@ -66,8 +71,8 @@ namespace FenneRex.Tests
         public void InputEndsAtANakOrWhenTheHandheldFallsSilent()
         {
             MyComPort objPort = new MyComPort(mobjHandheld.PortName);
-            TaskHHComm objTask = OpenTask(objPort);
-            objTask.SendString("NAK");
+            TaskReadRecord objTask = OpenTask(objPort);
+            objTask.RejectRecord();
             objTask.SendString("MORE");
             MyList arList = objTask.TakeAsciiInput();
             Assert.Single(arList);

@@ -131,7 +131,7 @@ namespace FenneRex
                     }
                 // Since we are reading for the start byte, a record type of not having
                 // starting character ($) is aplace to also have inactivity timeout.
-                SetSurrondingTimeout(3);
+                SetSurrondingTimeout(COMM_IDLE_DELAY);
                 if (abyBytes[0] == Convert.ToByte(COMM_START_CHR))
                 {
                     objRecord = new HHFileRecord();

@@ -48,7 +48,7 @@ namespace FenneRex
         {
             try
             {
-                byte bySum = (byte)0;
+                byte bySum = 0;
                 foreach (byte by in TheData)
                 {
                     bySum += by;
@@ -57,7 +57,7 @@ namespace FenneRex
             }
             catch
             {
-                return (byte)0;
+                return 0;
             }
         }
         public byte GetCheckSum(int intLength)
@@ -136,7 +136,7 @@ namespace FenneRex
             {
                 int intValue = Convert.ToInt32((byte)marlBinary[mintReadOutIndex + 1]);
                 intValue *= 256;
-                intValue += (Int32)((byte)marlBinary[mintReadOutIndex + 0]);
+                intValue += (byte)marlBinary[mintReadOutIndex + 0];
                 mintReadOutIndex += 2;
                 return (Int16)intValue;
             }
@@ -241,7 +241,7 @@ namespace FenneRex
             catch (Exception e)
             {
                 mbIsCorrupt = true;
-                return (double)0;
+                return 0;
             }
         }
 

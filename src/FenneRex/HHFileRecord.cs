@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace FenneRex
 {
     public class HHFileRecord
@@ -31,7 +29,7 @@ namespace FenneRex
         {
             try
             {
-                byte bySum = (byte)0;
+                byte bySum = 0;
                 foreach (byte by in marlPayload)
                 {
                     bySum += by;
@@ -39,7 +37,7 @@ namespace FenneRex
                 bySum += this.Length;
 
                 // Ok if sum is equal checksum
-                IsValid = (bool)(bySum == this.Checksum);
+                IsValid = (bySum == this.Checksum);
             }
             catch
             {

@@ -83,7 +83,7 @@ namespace FenneRex
 
         public void ReadBytes()
         {
-            byte byOneByte = (byte)0;
+            byte byOneByte;
             while (ReadByte(out byOneByte) == true)
             {
                 mobjRecvdBytes.Add(byOneByte);
@@ -190,7 +190,7 @@ namespace FenneRex
             }
             catch
             {
-                byAByte = (byte)0;
+                byAByte = 0;
                 return false;
             }
         }
